@@ -106,6 +106,7 @@ namespace mcePhone
 				mobjSkypeAccess.OnError += new CBSkypeLib.Access.ErrorHandler(onErrorOccured);
 				mobjSkypeAccess.OnMuteChanged += new CBSkypeLib.Access.MuteChangedHandler(OnMuteChanged);
 				mobjSkypeAccess.OnUserStatusChanged += new CBSkypeLib.Access.UserStatusChangedHandler(OnUserStatusChanged);				
+				mobjSkypeAccess.OnUserChanged += new CBSkypeLib.Access.UserChangedHandler(OnUserChanged);
 				mobjSkypeAccess.OnDataFromSkype += new CBSkypeLib.Access.DataFromSkypeHandler(OnDataFromSkype);
 				mobjSkypeAccess.OnSendDataToSkype += new CBSkypeLib.Access.SendDataToSkypeHandler(OnSendDataToSkype);
 				mobjSkypeAccess.OnVoiceMailStatusChanged +=new CBSkypeLib.Access.VoiceMailStatusChangedHandler(OnVoiceMailStatusChanged);
@@ -652,6 +653,6 @@ namespace mcePhone
 		[DispId(0x60010009)]
 		void evtOnCallHistoryChanged();
 		[DispId(0x60010010)]
-		void evtUserChangedHandler(Object user, int userstatus);
+		void evtOnUserChanged(Object user, int userstatus);
 	 }
 }
