@@ -6,7 +6,7 @@ packages="mono-devel libmono-system-web4.0-cil libmono-system-windows-forms4.0-c
 if ! dpkg -s $packages >/dev/null 2>&1; then
 	apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $packages
 fi
-version=2.0 port=${UPDATE_PORT:-18080}
+version=2.0 port=18080
 dotnet build -v q -nologo $([ "$1" = example ] && echo example || echo tests)
 python3 stubs/update_server.py $port $version &
 trap "kill $!" EXIT
