@@ -149,7 +149,7 @@ namespace CBSkypeLib
 		{
 			try
 			{
-				return (T)Enum.Parse(typeof(T), prefix + text.Replace("_", ""), true);
+				return (T)Enum.Parse(typeof(T), prefix + text, true);
 			}
 			catch(ArgumentException)
 			{
