@@ -406,7 +406,9 @@ namespace mcePhone
 								sName = reader.ReadString();
 								break;
 							case "Val":
-								WriteRegValue("", sName, reader.ReadString());
+								// the reply may set the lock flag alone
+								if(sName == "DA")
+									WriteRegValue("", sName, reader.ReadString());
 								break;
 							case "ShowMsgBox":
 								LastError = reader.ReadString();

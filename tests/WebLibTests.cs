@@ -175,17 +175,14 @@ public class WebLibTests
 	}
 
 	[Fact]
-	public void CheckUpdateStoresTheServersValuesAndReportsANewVersion()
+	public void CheckUpdateStoresOnlyTheLockFlagAndReportsANewVersion()
 	{
 		WebLib lib = Started();
-		lib.WriteRegValue("", "ActVersion", "");
 		Assert.True(lib.CheckUpdate(true));
-		Assert.Equal("2.0", lib.ReadRegValue("", "ActVersion", ""));
+		Assert.Equal("", lib.ReadRegValue("", "ActVersion", ""));
 		Assert.Equal(ToolsLib.PackDate(DateTime.Now), lib.ReadRegValue("", "LastUpdateCheck", ""));
 		lib.WriteRegValue("", "InstalledVersion", "1.9");
-		lib.WriteRegValue("", "ActVersion", "");
 		Assert.True(lib.CheckUpdate(false));
-		Assert.Equal("", lib.ReadRegValue("", "ActVersion", ""));
 		Assert.False(lib.CheckUpdate(true));
 		Assert.Contains("2.0", lib.LastError);
 	}
