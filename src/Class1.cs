@@ -383,11 +383,12 @@ namespace mcePhone
 				ReadRegValue("", "InstalledVersion", "") +
 				"&r=" + HttpUtility.UrlEncode(ReadRegValue("", "RegNum", "")) +
 				"|" + HttpUtility.UrlEncode(ReadRegValue("", "UserName", ""));
+			WebResponse wresponse = null;
 			try
 			{
 				HttpWebRequest request =(HttpWebRequest)
 					WebRequest.Create(url);
-				WebResponse wresponse = request.GetResponse();
+				wresponse = request.GetResponse();
 				Stream responseStream = wresponse.GetResponseStream();
 				XmlTextReader reader = new XmlTextReader(responseStream);                                    
 				reader.XmlResolver = null;
@@ -423,6 +424,11 @@ namespace mcePhone
 			catch(XmlException xmlex)
 			{
 				LogMessage(xmlex.Message);
+			}
+			finally
+			{
+				if(wresponse != null)
+					wresponse.Close();
 			}
 
 			WriteRegValue("", "LastUpdateCheck", Galvira.Utils.ToolsLib.PackDate(DateTime.Now));
