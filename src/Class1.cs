@@ -223,8 +223,7 @@ namespace mcePhone
 		}
 		public string ReadRegValue(string sSection, string sName, string sDefault)
 		{
-			string val = RegistryUtil.ReadFromRegistry(Registry.LocalMachine, @"SOFTWARE\Galvira\mcePhone" + (sSection == "" ? "" : @"\" + sSection), sName, sDefault);
-			return val;
+			return RegistryUtil.ReadFromRegistry(Registry.LocalMachine, @"SOFTWARE\Galvira\mcePhone" + (sSection == "" ? "" : @"\" + sSection), sName, sDefault);
 		}
 		public void WriteRegValue(string sSection, string sName, string sValue)
 		{
