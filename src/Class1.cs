@@ -472,28 +472,28 @@ namespace mcePhone
 			}
 			else
 			{
-				string iFilenameX;
+				string sFileName;
 				switch(sRegKey)
 				{
 					case "recordCall":
-						iFilenameX = "recordings";
+						sFileName = "recordings";
 						break;
 					case "pamcastCall":
-						iFilenameX = "pamcasts";
+						sFileName = "pamcasts";
 						break;
 					case "blogCall":
-						iFilenameX = "blogs";
+						sFileName = "blogs";
 						break;
 					case "customRecords":
-						iFilenameX = "customrecordings";
+						sFileName = "customrecordings";
 						break;
 					default:
-						iFilenameX = "calls";
+						sFileName = "calls";
 						break;
 				}
 				XmlDocument callsXML = new XmlDocument();
 				callsXML.XmlResolver = null;
-				callsXML.Load(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Pamela\" + mobjSkypeAccess.CurrentUserHandle + @"\" + iFilenameX + ".xml");
+				callsXML.Load(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Pamela\" + mobjSkypeAccess.CurrentUserHandle + @"\" + sFileName + ".xml");
 				XmlNodeList itemNodes = callsXML.SelectNodes("//SUBITEM");
 				foreach(XmlNode itemNode in itemNodes)
 				{
@@ -532,10 +532,10 @@ namespace mcePhone
 				XmlDocument PamSettings = new XmlDocument();
 				PamSettings.XmlResolver = null;
 				PamSettings.Load(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Pamela\settings.xml");
-				XmlNode iNode = PamSettings.SelectSingleNode("//UNICODE[@name='" + key + "']");
-				if(iNode != null)
+				XmlNode settingNode = PamSettings.SelectSingleNode("//UNICODE[@name='" + key + "']");
+				if(settingNode != null)
 				{
-					return iNode.Attributes["value"].Value;
+					return settingNode.Attributes["value"].Value;
 				}
 			}
 			return "";
